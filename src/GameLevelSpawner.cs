@@ -123,7 +123,7 @@ namespace Argon
             {
                 // As the time left falls from 0.5 s to 0, the marker spins one full turn down to
                 // zero and grows from radius 0 to 10.
-                float rot = MathUtil.MapRange(m_spawn_time_left[i], 0.0f, spawn_marker_time, 0.0f, MathUtil.TwoPI);
+                float rot = MathUtil.MapRange(m_spawn_time_left[i], 0.0f, spawn_marker_time, 0.0f, MathUtil.PI2);
                 float rad = MathUtil.MapRange(m_spawn_time_left[i], 0.0f, spawn_marker_time, 10.0f, 0.0f);
 
                 Vector4 color = new Vector4(0.1f, 0.5f, 0.245f, 1.0f);

@@ -5,6 +5,16 @@ using Microsoft.Xna.Framework;
 namespace Argon
 {
     /// <summary>
+    /// What GameServices calls on every pool, whatever its object type.
+    /// </summary>
+    public interface GameObjectPool
+    {
+        void AddAllCollisions(CollisionSystem col_system);
+        void UpdateAll(float delta_t);
+        void RenderAll(GameRenderOutput output);
+    }
+
+    /// <summary>
     /// Reuses game objects: freed objects go on a stack and are reinitialized by New instead of
     /// being allocated.
     /// </summary>

@@ -56,8 +56,10 @@ namespace Argon
 
         void Run()
         {
+#if XBOX
             Thread cur_thread = Thread.CurrentThread;
             cur_thread.SetProcessorAffinity(new int[] { 4 });
+#endif
 
             while (!m_exit)
             {

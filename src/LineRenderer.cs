@@ -44,25 +44,19 @@ namespace Argon {
     }
 
     public void Render (List<Line> lines) {
-      m_graphics.RenderState.CullMode = CullMode.None;
-      m_graphics.RenderState.DepthBufferEnable = false;
-      m_graphics.RenderState.AlphaBlendEnable = true;
-      m_graphics.RenderState.BlendFunction = BlendFunction.Add;
-      m_graphics.RenderState.SourceBlend = Blend.SourceAlpha;
-      m_graphics.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+      m_graphics.RasterizerState = RasterizerState.CullNone;
+      m_graphics.DepthStencilState = DepthStencilState.None;
+      m_graphics.BlendState = BlendState.NonPremultiplied;
 
-      m_graphics.VertexDeclaration = m_line_vdecl;
-      m_graphics.Vertices[0].SetSource(m_line_vb, 0, VertexPositionTexture.SizeInBytes);
+      m_graphics.SetVertexBuffer(m_line_vb);
       m_graphics.Indices = m_line_ib;
 
       m_fxparam_projection.SetValue(m_proj_mtx);
 
       m_line_fx.CurrentTechnique = m_line_fx.Techniques[0];
-      m_line_fx.Begin();
       for (int i1 = 0; i1 < m_line_fx.CurrentTechnique.Passes.Count; ++i1) {
         // Always uses pass 0, so every iteration draws with the first pass.
         var pass = m_line_fx.CurrentTechnique.Passes[0];
-        pass.Begin();
         for (int b = 0; b < lines.Count;) {
           int rem = Math.Min(lines.Count - b, MAX_LINE_COUNT);
 
@@ -105,15 +99,13 @@ namespace Argon {
             m_fxparam_colors.SetValue(color_array);
             m_fxparam_center_and_dir.SetValue(center_and_dir_array);
             m_fxparam_radius_and_length.SetValue(radius_and_length_array);
-            m_line_fx.CommitChanges();
+            pass.Apply();
 
             if (lines[b].additive) {
-              m_graphics.RenderState.SourceBlend = Blend.SourceAlpha;
-              m_graphics.RenderState.DestinationBlend = Blend.One;
+              m_graphics.BlendState = BlendState.Additive;
             }
             else {
-              m_graphics.RenderState.SourceBlend = Blend.SourceAlpha;
-              m_graphics.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+              m_graphics.BlendState = BlendState.NonPremultiplied;
             }
             // Each copy of the capsule mesh carries its slot in TexCoord.Y, so drawing rem copies
             // picks shader array entries 0 to rem-1.
@@ -122,9 +114,7 @@ namespace Argon {
 
           b += rem;
         }
-        pass.End();
       }
-      m_line_fx.End();
     }
 
     void CreateLineBuffers () {
@@ -184,7 +174,7 @@ namespace Argon {
         index_data.Add(i1 + 1);
       }
 
-      m_line_vdecl = new VertexDeclaration(m_graphics, VertexPositionTexture.VertexElements);
+      m_line_vdecl = VertexPositionTexture.VertexDeclaration;
       int vbcount = MAX_LINE_COUNT * vertex_data.Count;
       m_line_vb = new VertexBuffer(m_graphics, typeof(VertexPositionTexture), vbcount, BufferUsage.WriteOnly);
       int ibcount = MAX_LINE_COUNT * index_data.Count;
@@ -199,7 +189,7 @@ namespace Argon {
           vertex_data[i] = vtx;
         }
         int vertoffs = j * vertex_data.Count;
-        m_line_vb.SetData<VertexPositionTexture>(VertexPositionTexture.SizeInBytes * vertoffs, vertex_data.ToArray(), 0, vertex_data.Count, VertexPositionTexture.SizeInBytes);
+        m_line_vb.SetData<VertexPositionTexture>(m_line_vdecl.VertexStride * vertoffs, vertex_data.ToArray(), 0, vertex_data.Count, m_line_vdecl.VertexStride);
 
         int indiceoffs = j * index_data.Count;
         // The offset is in bytes, 4 per int index.

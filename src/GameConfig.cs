@@ -1,0 +1,7 @@
+namespace Argon {
+    public static class GameConfig {
+
+        public const string GameName = "Argon";
+
+    }
+}
