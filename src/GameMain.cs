@@ -87,6 +87,8 @@ namespace Argon {
             m_graphics.PreferredBackBufferWidth = 1280;
             m_graphics.PreferredBackBufferHeight = 720;
             m_graphics.IsFullScreen = app_fullscreen;
+            // LineRenderer's 32-bit index buffer needs the HiDef profile.
+            m_graphics.GraphicsProfile = GraphicsProfile.HiDef;
 
             Components.Add( new GamerServicesComponent( this ) );
             Content.RootDirectory = "Content";
@@ -104,7 +106,7 @@ namespace Argon {
             IsMouseVisible = true;
         }
 
-        protected override void OnExiting( object sender, EventArgs args ) {
+        protected override void OnExiting( object sender, ExitingEventArgs args ) {
 
             // The worker stops before the state runner quits.
             s_bg_worker.Quit();
@@ -159,11 +161,11 @@ namespace Argon {
                 m_show_debug_txt = !m_show_debug_txt;
             }
 
-            Vector2 mouse_pos = Vector2.Zero;
-            // Always false here, so the mouse select and the energy use through some_button_down
-            // never trigger.
-            bool mouse_down = false;
-            bool some_button_down = false;
+            // The left button aims and selects, the right one uses energy.
+            MouseState mouse = Mouse.GetState();
+            Vector2 mouse_pos = new Vector2( mouse.X, mouse.Y );
+            bool mouse_down = mouse.LeftButton == ButtonState.Pressed;
+            bool some_button_down = mouse.RightButton == ButtonState.Pressed;
 
             // Build the state input
             m_state_input.Clear();
