@@ -84,7 +84,7 @@ namespace Argon
         {
             wall.m_next_wall = this;
             m_prev_wall = wall;
-            m_rest_length = rest_len;
+            wall.m_rest_length = rest_len;
         }
 
         public override void AddCollisions(CollisionSystem col_system)
