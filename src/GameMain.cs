@@ -83,9 +83,10 @@ namespace Argon {
             }
 
             m_graphics = new GraphicsDeviceManager( this );
-            // The back buffer is 1280 by 720, while the line renderer is built for 800 by 600.
-            m_graphics.PreferredBackBufferWidth = 1280;
-            m_graphics.PreferredBackBufferHeight = 720;
+            // The back buffer matches the line renderer's 800 by 600, so circles stay round and the
+            // mouse aims where the pointer is.
+            m_graphics.PreferredBackBufferWidth = 800;
+            m_graphics.PreferredBackBufferHeight = 600;
             m_graphics.IsFullScreen = app_fullscreen;
             // LineRenderer's 32-bit index buffer needs the HiDef profile.
             m_graphics.GraphicsProfile = GraphicsProfile.HiDef;
