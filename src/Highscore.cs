@@ -8,7 +8,7 @@ namespace Argon {
     /// </summary>
     public class Highscore {
 
-        private string m_path = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.LocalApplicationData ), GameConfig.GameName, "highscore.txt" );
+        private string m_path = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create ), GameConfig.GameName, "highscore.txt" );
 
         private volatile bool m_ready;
 
