@@ -88,7 +88,6 @@ namespace Argon {
         private void Die() {
             m_alive = false;
             m_respawn_timer = RespawnTime;
-            m_weapon_energy = 0f;
             Services.session.lives--;
 
             Services.particles.Splash( m_pos, 200, 2f, 10f, new Vector4( 1.3f, 1.3f, 0.8f, 1f ) );
