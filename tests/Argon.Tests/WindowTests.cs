@@ -53,7 +53,7 @@ namespace Argon.Tests {
 
         [Fact]
         public void LineRendererDrawsALineWhereItIs() {
-            GrabbingGame game = RunGame( new GrabbingGame( "-w" ) { grab_frame = 3, draw_test_line = true } );
+            GrabbingGame game = RunGame( new GrabbingGame( "-w" ) { grab_frame = 5, draw_test_line = true } );
             Color on_line = game.pixels[100 * 800 + 200];
             // Half the colour, blended at half its alpha over black.
             Assert.InRange( on_line.R, 60, 68 );
