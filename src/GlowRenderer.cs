@@ -58,7 +58,6 @@ namespace Argon {
 
     void Blur (Texture2D source, RenderTarget2D target, Vector2 step) {
       m_graphics.SetRenderTarget(target);
-      m_graphics.Clear(Color.Black);
       m_fxparam_blur_step.SetValue(step);
       m_sprite_batch.Begin(SpriteSortMode.Immediate, BlendState.Opaque, SamplerState.LinearClamp, null, null, m_glow_fx);
       m_sprite_batch.Draw(source, new Rectangle(0, 0, target.Width, target.Height), Color.White);
