@@ -49,7 +49,7 @@ namespace Argon
             m_state_output_1 = m_state_output_2;
             m_state_output_2 = tmp;
 
-            m_job_started = true;
+            m_job_started = !m_exit;
             m_evt_new_work.Set();
             return m_state_output_1;
         }
@@ -82,7 +82,13 @@ namespace Argon
                         m_state.Deinit();
                         m_state = change.NewState;
                         if (m_state == null)
+                        {
+                            // No next state ends the worker; the frame still counts as done, and
+                            // Update starts no more jobs, so the main thread never waits on it.
+                            m_exit = true;
+                            m_evt_work_done.Set();
                             break;
+                        }
                         GC.Collect();
                     }
                     DateTime end_time = DateTime.Now;

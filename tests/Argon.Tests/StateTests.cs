@@ -1,3 +1,5 @@
+using System.Reflection;
+using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
 using Xunit;
 using static Argon.Tests.Harness;
@@ -77,6 +79,25 @@ namespace Argon.Tests {
             Run( pause, Input() );
             Run( pause, Down() );
             Assert.IsType<GameStateMainMenu>( Run( pause, Select() ) );
+        }
+
+        class EndingState : GameState {
+            public void Update( GameStateInput input, GameRenderOutput output ) { throw new GameStateChangeException( null ); }
+            public void Deinit() { }
+        }
+
+        [Fact]
+        public void RunnerStillAnswersAfterAStateHandsOverToNone() {
+            GameStateRunner runner = new GameStateRunner();
+            typeof( GameStateRunner ).GetField( "m_state", BindingFlags.NonPublic | BindingFlags.Instance ).SetValue( runner, new EndingState() );
+            GameStateInput input = Input();
+            Task frames = Task.Run( () => {
+                runner.Update( ref input );
+                runner.Update( ref input );
+                runner.Update( ref input );
+                runner.Quit();
+            } );
+            Assert.True( frames.Wait( 5000 ) );
         }
     }
 }
