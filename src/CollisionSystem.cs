@@ -311,9 +311,9 @@ namespace Argon
 					float dist = (float)Math.Sqrt(dist_sq);
 					float depth = min_dist - dist;
 					Vector2 normal = c2 - c1;
-					// dist can be zero when the two cores touch, which makes the normal
-					// non-finite.
-					normal = normal * (1.0f / dist);
+					// Cores that touch give no direction; x stands in, so the pair still
+					// separates.
+					normal = dist > 0 ? normal * (1.0f / dist) : Vector2.UnitX;
 
 					if (m_mode_collect_events)
 					{

@@ -158,6 +158,24 @@ namespace Argon.Tests {
         }
 
         [Fact]
+        public void ObjectsStartedOnOneSpotComeApart() {
+            GameServices services;
+            GameStateMainGame game = NewGame( out services );
+            // A wanderer right on a wall's point, and a pair of wall movers on the ship, where they
+            // have no way to chase it.
+            GameObjectWall wall = services.pool_walls.New( new Vector2( 0, 200 ) );
+            GameObjectWanderer wanderer = services.pool_wanderer.New( wall.Pos );
+            GameObjectWallMover mover1 = services.pool_wall_mover.New( services.player.Pos );
+            GameObjectWallMover mover2 = services.pool_wall_mover.New( services.player.Pos );
+            mover1.OtherMover = mover2;
+            mover2.OtherMover = mover1;
+
+            Run( game, Input(), 10 );
+            Assert.True( Vector2.Distance( wall.Pos, wanderer.Pos ) > 1f );
+            Assert.True( Vector2.Distance( mover1.Pos, mover2.Pos ) > 1f );
+        }
+
+        [Fact]
         public void WandererDiesToABulletAndScores() {
             GameServices services;
             GameStateMainGame game = NewGame( out services );
