@@ -55,8 +55,7 @@ namespace Argon {
 
       m_line_fx.CurrentTechnique = m_line_fx.Techniques[0];
       for (int i1 = 0; i1 < m_line_fx.CurrentTechnique.Passes.Count; ++i1) {
-        // Always uses pass 0, so every iteration draws with the first pass.
-        var pass = m_line_fx.CurrentTechnique.Passes[0];
+        var pass = m_line_fx.CurrentTechnique.Passes[i1];
         for (int b = 0; b < lines.Count;) {
           int rem = Math.Min(lines.Count - b, MAX_LINE_COUNT);
 

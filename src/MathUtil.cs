@@ -96,12 +96,12 @@ namespace Argon {
     }
 
     /// <summary>
-    /// Truncation rounds toward zero, so negatives take one off; exact negative integers also drop
-    /// one, e.g. -2 gives -3.
+    /// Truncation rounds toward zero, so negatives take one off unless they are already whole,
+    /// e.g. -2.5 gives -3 and -2 gives -2.
     /// </summary>
     public static int FloatFloor (float v) {
       if (v < 0)
-        return (int)v - 1; // don't do floor and cast, as that's slower
+        return (int)v == v ? (int)v : (int)v - 1; // don't do floor and cast, as that's slower
       return (int)v; // same
     }
   }
