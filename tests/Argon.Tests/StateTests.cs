@@ -87,7 +87,7 @@ namespace Argon.Tests {
         }
 
         [Fact]
-        public void RunnerStillAnswersAfterAStateHandsOverToNone() {
+        public async Task RunnerStillAnswersAfterAStateHandsOverToNone() {
             GameStateRunner runner = new GameStateRunner();
             typeof( GameStateRunner ).GetField( "m_state", BindingFlags.NonPublic | BindingFlags.Instance ).SetValue( runner, new EndingState() );
             GameStateInput input = Input();
@@ -97,7 +97,7 @@ namespace Argon.Tests {
                 runner.Update( ref input );
                 runner.Quit();
             } );
-            Assert.True( frames.Wait( 5000 ) );
+            Assert.Same( frames, await Task.WhenAny( frames, Task.Delay( 5000 ) ) );
         }
     }
 }
