@@ -272,10 +272,9 @@ namespace Argon
 
 		private void Collide(Item col_item, int test_id, HashListNode list_node)
 		{
-			// Note the naming: hit1_to is this item's own type and hit1_by its hits_to mask.
-			Type hit1_to = col_item.own_type;
-			Type hit1_by = col_item.hits_to;
-			Type hit2_by = col_item.can_be_hit_by;
+			Type own_type = col_item.own_type;
+			Type hits_to = col_item.hits_to;
+			Type can_be_hit_by = col_item.can_be_hit_by;
 
 			while (list_node != null)
 			{
@@ -292,8 +291,8 @@ namespace Argon
 
 				// cond1: this item is the one reporting the hit; cond2: the other item is. Both
 				// may hold, giving two callbacks.
-				bool cond1 = ((hit1_to & item.hits_to) != 0) && ((hit2_by & item.own_type) != 0);
-				bool cond2 = ((hit1_by & item.own_type) != 0) && ((hit1_to & item.can_be_hit_by) != 0);
+				bool cond1 = ((own_type & item.hits_to) != 0) && ((can_be_hit_by & item.own_type) != 0);
+				bool cond2 = ((hits_to & item.own_type) != 0) && ((own_type & item.can_be_hit_by) != 0);
 				if (!cond1 && !cond2)
 				{
 					list_node = list_node.next;

@@ -11,8 +11,8 @@ namespace Argon {
     private string m_vis_score_str = "0";
     private string m_vis_hiscore_str = "0";
     private string m_vis_lives_str = "";
-    private float m_vis_multiplier_1 = -1;
-    private float m_vis_multiplier_2 = -1;
+    private float m_vis_multiplier_int = -1;
+    private float m_vis_multiplier_decimal = -1;
     private string m_vis_multiplier_str = "";
     private Vector4 m_cur_bomb_col;
     private StringBuilder m_sb = new StringBuilder();
@@ -59,7 +59,7 @@ namespace Argon {
           m_sb.Append((char)0x8000);
           m_sb.Append(m_vis_lives);
         } else {
-          for (int i1 = 0; i1 < m_vis_lives; ++i1) {
+          for (int i = 0; i < m_vis_lives; ++i) {
             m_sb.Append((char)0x8000);
           }
         }
@@ -69,9 +69,9 @@ namespace Argon {
       int cur_mult_int = (int)cur_mult;
       // Truncates to the first decimal digit, e.g. 2.37 gives 2 and 3, shown as "2.3X".
       int cur_mult_decimal = (int)(cur_mult * 10.0f) % 10; // Hack to get the first decimal digits
-      if (m_vis_multiplier_1 != cur_mult_int || m_vis_multiplier_2 != cur_mult_decimal) {
-        m_vis_multiplier_1 = cur_mult_int;
-        m_vis_multiplier_2 = cur_mult_decimal;
+      if (m_vis_multiplier_int != cur_mult_int || m_vis_multiplier_decimal != cur_mult_decimal) {
+        m_vis_multiplier_int = cur_mult_int;
+        m_vis_multiplier_decimal = cur_mult_decimal;
         m_sb.Length = 0;
         m_sb.Append(cur_mult_int);
         m_sb.Append('.');

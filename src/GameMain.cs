@@ -166,7 +166,7 @@ namespace Argon {
             MouseState mouse = Mouse.GetState();
             Vector2 mouse_pos = new Vector2( mouse.X, mouse.Y );
             bool mouse_down = mouse.LeftButton == ButtonState.Pressed;
-            bool some_button_down = mouse.RightButton == ButtonState.Pressed;
+            bool mouse_right_down = mouse.RightButton == ButtonState.Pressed;
 
             // Build the state input
             m_state_input.Clear();
@@ -197,7 +197,7 @@ namespace Argon {
             m_state_input.m_event_mouse_button = m_mouse_select.WasPressed();
 
             // Detect energy use
-            m_key_use_energy.SetState( some_button_down
+            m_key_use_energy.SetState( mouse_right_down
                 || GamePad.GetState( PlayerIndex.One ).Triggers.Left > 0.5f
                 || GamePad.GetState( PlayerIndex.One ).Triggers.Right > 0.5f
                 || Keyboard.GetState().IsKeyDown( Keys.Space ) );

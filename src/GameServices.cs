@@ -122,14 +122,14 @@ namespace Argon
 			Vector2 pos1 = MathUtil.AngleToDir(angle - 0.2f) * 540f;
 			Vector2 pos2 = MathUtil.AngleToDir(angle + 0.2f) * 540f;
 
-			GameObjectWallMover thing1 = this.pool_wall_mover.New(pos1);
-			GameObjectWallMover thing2 = this.pool_wall_mover.New(pos2);
+			GameObjectWallMover mover1 = this.pool_wall_mover.New(pos1);
+			GameObjectWallMover mover2 = this.pool_wall_mover.New(pos2);
 
-			thing1.OtherMover = thing2;
-			thing2.OtherMover = thing1;
+			mover1.OtherMover = mover2;
+			mover2.OtherMover = mover1;
 
 			// Each mover refers to the other, and a 15-piece wall is spawned between them.
-			SpawnWall(thing1, thing2, 15, new Vector4(0.851f, 0.9231f, 1.8f, 1f), 8);
+			SpawnWall(mover1, mover2, 15, new Vector4(0.851f, 0.9231f, 1.8f, 1f), 8);
 		}
 
 		public void SpawnBlocky()

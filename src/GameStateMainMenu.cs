@@ -46,13 +46,13 @@ namespace Argon {
         m_item_focus.RemoveAt(m_item_focus.Count - 1);
       }
 
-      for (int i1 = 0; i1 < m_item_focus.Count; ++i1) {
-        bool focus = (i1 + 1) == m_active_id;
+      for (int i = 0; i < m_item_focus.Count; ++i) {
+        bool focus = (i + 1) == m_active_id;
         // Focus rises quickly and fades slowly, leaving a short glow trail on items you move past.
         if (focus)
-          m_item_focus[i1] = MathHelper.Lerp(m_item_focus[i1], 1.0f, 0.2f);
+          m_item_focus[i] = MathHelper.Lerp(m_item_focus[i], 1.0f, 0.2f);
         else
-          m_item_focus[i1] = MathHelper.Lerp(m_item_focus[i1], 0.0f, 0.03f);
+          m_item_focus[i] = MathHelper.Lerp(m_item_focus[i], 0.0f, 0.03f);
       }
 
       FrameUpdate(input.delta_t);
@@ -71,9 +71,9 @@ namespace Argon {
       LineFont.Write(output, new Vector2(400f, 40f), LineFont.Attrs.HCenter | LineFont.Attrs.Top, 40.0f, 20.0f, new Vector4(1.8f, 1.3f, 1.1f, 1.0f) * title_glow_fac, m_render_title);
 
       float cur_y = 220f;
-      for (int i1 = 0; i1 < m_item_strs.Count; ++i1) {
-        string str = m_item_strs[i1];
-        float focus = m_item_focus[i1];
+      for (int i = 0; i < m_item_strs.Count; ++i) {
+        string str = m_item_strs[i];
+        float focus = m_item_focus[i];
         float fontsize = 20.0f;
         float thick = MathUtil.MapRange(focus, 0.0f, 1.0f, 7.0f, 12.0f);
         float value = MathUtil.MapRange(focus, 0.0f, 1.0f, 1.0f, 1.6f);
@@ -200,9 +200,9 @@ namespace Argon {
         // yet.
         m_backframes = new float[line_count * total_backtrack_per_line + 1];
         m_thickness = new float[line_count * total_backtrack_per_line + 1];
-        for (int i1 = 0; i1 < m_backframes.Length; ++i1) {
-          m_backframes[i1] = 99999;
-          m_thickness[i1] = 0f;
+        for (int i = 0; i < m_backframes.Length; ++i) {
+          m_backframes[i] = 99999;
+          m_thickness[i] = 0f;
         }
         m_backframes[0] = start_ang;
 
@@ -215,11 +215,11 @@ namespace Argon {
         float v = MathUtil.MapRange((float)Math.Cos(m_variation_ang), -1f, 1f, m_spd_min, m_spd_max);
         // Runs from the back so each entry is shifted before it is overwritten; thickness grows
         // only for filled entries.
-        for (int i1 = m_backframes.Length - 1; i1 >= 0; --i1) {
-          if (i1 >= 1)
-            m_backframes[i1] = m_backframes[i1 - 1];
-          if (m_backframes[i1] != 99999) {
-            m_thickness[i1] = MathHelper.Lerp(m_thickness[i1], m_thickness_dest, 0.03f);
+        for (int i = m_backframes.Length - 1; i >= 0; --i) {
+          if (i >= 1)
+            m_backframes[i] = m_backframes[i - 1];
+          if (m_backframes[i] != 99999) {
+            m_thickness[i] = MathHelper.Lerp(m_thickness[i], m_thickness_dest, 0.03f);
           }
         }
         m_backframes[0] += v * delta_t;
@@ -259,14 +259,14 @@ namespace Argon {
 
       // Integer 1 divided by a float gives one third, not 0.
       float speed_base = 1f / BackgroundSlowdownFactor;
-      for (int i1 = 0; i1 < m_rotaters.Length; ++i1) {
-        m_rotaters[i1].Update(delta_t * speed_base);
+      for (int i = 0; i < m_rotaters.Length; ++i) {
+        m_rotaters[i].Update(delta_t * speed_base);
       }
     }
 
     protected override void BackgroundRender (GameRenderOutput output) {
-      for (int i1 = 0; i1 < m_rotaters.Length; ++i1) {
-        m_rotaters[i1].Render(output);
+      for (int i = 0; i < m_rotaters.Length; ++i) {
+        m_rotaters[i].Render(output);
       }
 
       Vector2 offs = new Vector2((float)Math.Cos(

@@ -54,8 +54,8 @@ namespace Argon {
       m_fxparam_projection.SetValue(m_proj_mtx);
 
       m_line_fx.CurrentTechnique = m_line_fx.Techniques[0];
-      for (int i1 = 0; i1 < m_line_fx.CurrentTechnique.Passes.Count; ++i1) {
-        var pass = m_line_fx.CurrentTechnique.Passes[i1];
+      for (int i = 0; i < m_line_fx.CurrentTechnique.Passes.Count; ++i) {
+        var pass = m_line_fx.CurrentTechnique.Passes[i];
         for (int b = 0; b < lines.Count;) {
           int rem = Math.Min(lines.Count - b, MAX_LINE_COUNT);
 
@@ -126,16 +126,16 @@ namespace Argon {
       vertex_data.Add(new VertexPositionTexture(new Vector3(0.0f, 0.0f, -0.5f), new Vector2(1.0f, 0)));
       int s_line1a = vertex_data.Count;
       int segs = 12;
-      for (int i1 = 0; i1 <= segs; ++i1) {
-        float ang = MathHelper.Pi * i1 / segs;
+      for (int i = 0; i <= segs; ++i) {
+        float ang = MathHelper.Pi * i / segs;
         float x = (float)-Math.Sin(ang) * 0.5f;
         float y = (float)-Math.Cos(ang) * 0.5f;
         vertex_data.Add(new VertexPositionTexture(new Vector3(x, y, -0.5f), new Vector2(0, 0)));
       }
       int s_line1b = vertex_data.Count - 1;
       int s_line2a = vertex_data.Count;
-      for (int i1 = 0; i1 <= segs; ++i1) {
-        float ang = MathHelper.Pi * i1 / segs;
+      for (int i = 0; i <= segs; ++i) {
+        float ang = MathHelper.Pi * i / segs;
         float x = (float)Math.Sin(ang) * 0.5f;
         float y = (float)-Math.Cos(ang) * 0.5f;
         vertex_data.Add(new VertexPositionTexture(new Vector3(x, y, 0.5f), new Vector2(0, 0)));
@@ -144,11 +144,11 @@ namespace Argon {
       int s_tip2 = vertex_data.Count;
       vertex_data.Add(new VertexPositionTexture(new Vector3(0.0f, 0.0f, 0.5f), new Vector2(1.0f, 0)));
 
-      for (int i1 = s_line1a; i1 < s_line1b; ++i1) {
+      for (int i = s_line1a; i < s_line1b; ++i) {
 
         index_data.Add(s_tip1);
-        index_data.Add(i1);
-        index_data.Add(i1 + 1);
+        index_data.Add(i);
+        index_data.Add(i + 1);
       }
 
       index_data.Add(s_tip1);
@@ -167,10 +167,10 @@ namespace Argon {
       index_data.Add(s_line2b);
       index_data.Add(s_tip2);
 
-      for (int i1 = s_line2a; i1 < s_line2b; ++i1) {
+      for (int i = s_line2a; i < s_line2b; ++i) {
         index_data.Add(s_tip2);
-        index_data.Add(i1);
-        index_data.Add(i1 + 1);
+        index_data.Add(i);
+        index_data.Add(i + 1);
       }
 
       m_line_vdecl = VertexPositionTexture.VertexDeclaration;
