@@ -60,7 +60,7 @@ namespace Argon
             {
                 // Interval falls from 0.35 s at the first wanderer toward 0.1 s at the 500th; the
                 // 250th gets about 0.225 s.
-                m_spawn_timer_wanderer = MathUtil.MapRange((float)m_spawned_wanderers, 0.0f, 500, 0.35f, 0.1f);
+                m_spawn_timer_wanderer = MathUtil.MapRange(m_spawned_wanderers, 0.0f, 500, 0.35f, 0.1f);
                 // Wanderers appear through a marker queue rather than at once, so the player sees
                 // where they will land.
                 Vector2 spawn_pos = MathUtil.RandPointInSphere(Vector2.Zero, 540.0f);
@@ -70,24 +70,24 @@ namespace Argon
 
             if (m_spawn_timer_wall_mover <= 0.0f)
             {
-                m_spawn_timer_wall_mover = MathUtil.MapRange((float)m_spawned_wall_movers, 0.0f, 15, 20, 4);
+                m_spawn_timer_wall_mover = MathUtil.MapRange(m_spawned_wall_movers, 0.0f, 15, 20, 4);
                 m_services.SpawnWallMovers();
                 m_spawned_wall_movers++;
             }
 
             if (m_spawn_timer_blocky <= 0.0f)
             {
-                m_spawn_timer_blocky = MathUtil.MapRange((float)m_spawned_blockies, 0.0f, 10, 25, 3);
+                m_spawn_timer_blocky = MathUtil.MapRange(m_spawned_blockies, 0.0f, 10, 25, 3);
                 m_services.SpawnBlocky();
                 m_spawned_blockies++;
             }
 
             if (m_spawn_timer_worm <= 0.0f)
             {
-                m_spawn_timer_worm = MathUtil.MapRange((float)m_spawned_worms, 0.0f, 13, 15, 5);
+                m_spawn_timer_worm = MathUtil.MapRange(m_spawned_worms, 0.0f, 13, 15, 5);
                 // The truncating cast gives 1 worm on the first wave and reaches 6 by the tenth
                 // wave.
-                int worm_amount = (int) MathUtil.MapRange((float) m_spawned_worms, 0.0f, 10.0f, 1.0f, 6.0f);
+                int worm_amount = (int) MathUtil.MapRange(m_spawned_worms, 0.0f, 10.0f, 1.0f, 6.0f);
                 // Only tops up to the target count, so live worms from earlier waves count toward
                 // it.
                 while (m_services.pool_worm.ActiveCount < worm_amount)

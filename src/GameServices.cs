@@ -80,7 +80,7 @@ namespace Argon
 			Vector2 segment_delta = obj2.Pos - obj1.Pos;
 			// Dividing by segments - 1 puts the first piece on obj1 and the last piece on obj2;
 			// for example, 15 pieces give 14 equal gaps.
-			if (segments > 1) { segment_delta /= (float)(segments - 1); }
+			if (segments > 1) { segment_delta /= segments - 1; }
 
 			bool is_level_wall = obj1 != null && obj1 is GameObjectLevelCorner;
 

@@ -25,7 +25,7 @@ namespace Argon
             multiplier = 1.0f;
             lives = 3;
             
-            highscore = (int) GameMain.s_highscore.Score;
+            highscore = GameMain.s_highscore.Score;
         }
 
         public void AddScore(int score)

@@ -34,9 +34,6 @@ namespace Argon
 			// player; without the button ctrl_rs keeps its value.
 			if (mouse_left_down)
 			{
-				ctrl_rs.X = 0;
-				ctrl_rs.Y = 0;
-
 				ctrl_rs.X = mouse_pos.X - player_pos_screen.X;
 				ctrl_rs.Y = mouse_pos.Y - player_pos_screen.Y;
 				if (ctrl_rs.LengthSquared() > 0.001f)
@@ -45,7 +42,6 @@ namespace Argon
 				}
 				else
 				{
-
 					ctrl_rs = Vector2.Zero;
 				}
 			}
@@ -62,7 +58,6 @@ namespace Argon
 			use_energy = false;
 			m_event_move_up = false;
 			m_event_move_down = false;
-			m_event_move_select = false;
 			m_event_move_select = false;
 			m_event_move_back = false;
 			m_event_move_start = false;

@@ -130,7 +130,6 @@ namespace Argon {
 
         // Select is not consumed here, so only the active button reports it.
         if (m_current_input.m_event_move_select) {
-          m_current_input.m_event_move_select = true;
           active = true;
           GameMain.s_audio.Play("Menu_Select");
         }
@@ -270,25 +269,25 @@ namespace Argon {
       }
 
       Vector2 offs = new Vector2((float)Math.Cos(
-        Math.Sin((double)(m_wanderer_rot_ang * 0.723f)) + 
-        Math.Cos((double)(m_wanderer_rot_ang * 1.3745f)) * 
-        Math.Sin((double)(m_wanderer_rot_ang * 3.12343f))
+        Math.Sin(m_wanderer_rot_ang * 0.723f) + 
+        Math.Cos(m_wanderer_rot_ang * 1.3745f) * 
+        Math.Sin(m_wanderer_rot_ang * 3.12343f)
       ),
       (float)Math.Sin(
-        Math.Cos((double)(m_wanderer_rot_ang * 1.293f)) + 
-        Math.Cos((double)(m_wanderer_rot_ang * 0.6612f)) * 
-        Math.Sin((double)(m_wanderer_rot_ang * 1.33379f))
+        Math.Cos(m_wanderer_rot_ang * 1.293f) + 
+        Math.Cos(m_wanderer_rot_ang * 0.6612f) * 
+        Math.Sin(m_wanderer_rot_ang * 1.33379f)
       )) * 50f;
 
       Vector2 offs1 = new Vector2((float)Math.Cos(
-        Math.Sin((double)(m_wanderer_rot_ang * 0.923f)) + 
-        Math.Cos((double)(m_wanderer_rot_ang * 0.8745f)) * 
-        Math.Sin((double)(m_wanderer_rot_ang * 2.343f))
+        Math.Sin(m_wanderer_rot_ang * 0.923f) + 
+        Math.Cos(m_wanderer_rot_ang * 0.8745f) * 
+        Math.Sin(m_wanderer_rot_ang * 2.343f)
       ),
       (float)Math.Sin(
-        Math.Cos((double)(m_wanderer_rot_ang * 2.193f)) + 
-        Math.Cos((double)(m_wanderer_rot_ang * 1.2612f)) * 
-        Math.Sin((double)(m_wanderer_rot_ang * 0.7539f))
+        Math.Cos(m_wanderer_rot_ang * 2.193f) + 
+        Math.Cos(m_wanderer_rot_ang * 1.2612f) * 
+        Math.Sin(m_wanderer_rot_ang * 0.7539f)
       )) * 50f;
 
       DrawWanderer(output, m_wanderer_rot_ang, new Vector2(115f, 75f) + offs, 20f);

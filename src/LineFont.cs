@@ -141,7 +141,7 @@ namespace Argon
 			// Width counts a full gap after every character but the last, so one char is size wide
 			// and two chars are 2*size + 1.1*size. An empty string gives a negative width of
 			// -1.1*size.
-			float width = ((float)txt.Length * size * CharSizeX) + ((float)(txt.Length - 1) * (size * SpaceSizeMul));
+			float width = (txt.Length * size * CharSizeX) + ((txt.Length - 1) * (size * SpaceSizeMul));
 			return new Vector2(width, size * CharSizeY);
 		}
 
@@ -187,9 +187,8 @@ namespace Argon
 				else
 				{
 					// Convert this char to lines.
-					bool found = false;
-					Vector2[] lines = null;
-					found = FontLines.TryGetValue(ch, out lines);
+					Vector2[] lines;
+					bool found = FontLines.TryGetValue(ch, out lines);
 					// Unknown characters fall back to the '?' glyph, which is always in the table.
 					if (!found) { ch = '?'; }
 
@@ -289,7 +288,7 @@ namespace Argon
 			int xx = coord & 0x0f;
 			int yy = (coord >> 4) & 0x0f;
 
-			return new Vector2((float)xx * 0.5f, (float)yy * 0.375f);
+			return new Vector2(xx * 0.5f, yy * 0.375f);
 		}
 	}
 }
