@@ -56,11 +56,11 @@ namespace Argon {
         m_vis_lives = m_services.session.lives;
         // Above three lives the row becomes one icon plus a number, keeping its width bounded.
         if (m_vis_lives > 3) {
-          m_sb.Append((char)0x8000);
+          m_sb.Append(LineFont.SpecialCharShip);
           m_sb.Append(m_vis_lives);
         } else {
           for (int i = 0; i < m_vis_lives; ++i) {
-            m_sb.Append((char)0x8000);
+            m_sb.Append(LineFont.SpecialCharShip);
           }
         }
         m_vis_lives_str = m_sb.ToString();
@@ -87,12 +87,12 @@ namespace Argon {
       Vector4 col;
       // Below 4 energy the label fades toward dim grey; from 4 up it takes the blue tint, and
       // MapRange clamps anything under 6 to the base tint.
-      if (energy_vis < 4.0f) {
-        float grey = MathUtil.MapRange(energy_vis, 0f, 4.0f, 0.2f, 0.9f);
-        float alpha = MathUtil.MapRange(energy_vis, 0f, 4.0f, 0.5f, 1.0f);
+      if (energy_vis < GameLevel.PlayerEnergyThreshold) {
+        float grey = MathUtil.MapRange(energy_vis, 0f, GameLevel.PlayerEnergyThreshold, 0.2f, 0.9f);
+        float alpha = MathUtil.MapRange(energy_vis, 0f, GameLevel.PlayerEnergyThreshold, 0.5f, 1.0f);
         col = new Vector4(grey, grey, grey, alpha);
       } else {
-        float val = MathUtil.MapRange(energy_vis, 6.0f, 100.0f, 1.0f, 2.0f);
+        float val = MathUtil.MapRange(energy_vis, 6.0f, GameSession.MaxEnergy, 1.0f, 2.0f);
         col = bombable * val;
       }
       // Eases 10% per frame toward the target colour, so crossing the 4.0 threshold fades instead

@@ -38,10 +38,10 @@ namespace Argon
 			m_min_coord = new Vector2(-Radius * 2.0f - CellSize, -Radius * 2.0f - CellSize);
 			for (int y = 0; y < CellsPerAxis; ++y)
 			{
-				float posy = (y - CellsPerAxis / 2) * 50.0f;
+				float posy = (y - CellsPerAxis / 2) * CellSize;
 				for (int x = 0; x < CellsPerAxis; ++x)
 				{
-					float posx = (x - CellsPerAxis / 2) * 50.0f;
+					float posx = (x - CellsPerAxis / 2) * CellSize;
 					m_cells[y, x] = new Cell(new Vector2(posx, posy));
 				}
 			}

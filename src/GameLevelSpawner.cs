@@ -63,7 +63,7 @@ namespace Argon
                 m_spawn_timer_wanderer = MathUtil.MapRange(m_spawned_wanderers, 0.0f, 500, 0.35f, 0.1f);
                 // Wanderers appear through a marker queue rather than at once, so the player sees
                 // where they will land.
-                Vector2 spawn_pos = MathUtil.RandPointInSphere(Vector2.Zero, 540.0f);
+                Vector2 spawn_pos = MathUtil.RandPointInSphere(Vector2.Zero, GameLevel.SpawnRadius);
                 AddSpawn(SpawnType.wanderer, spawn_pos);
                 m_spawned_wanderers++;
             }
@@ -92,7 +92,7 @@ namespace Argon
                 // it.
                 while (m_services.pool_worm.ActiveCount < worm_amount)
                 {
-                    m_services.pool_worm.New(MathUtil.RandDir() * 540.0f);
+                    m_services.pool_worm.New(MathUtil.RandDir() * GameLevel.SpawnRadius);
                 }
                 m_spawned_worms++;
             }

@@ -54,7 +54,7 @@ namespace Argon {
 
             // Stays quiet until it comes within 540 units of the centre, inside the 600-unit wall
             // ring; once activated it stays activated.
-            if (!m_activated && m_pos.Length() <= 540f) {
+            if (!m_activated && m_pos.Length() <= GameLevel.SpawnRadius) {
                 m_activated = true;
             }
 

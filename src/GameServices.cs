@@ -117,10 +117,10 @@ namespace Argon
 
 		public void SpawnWallMovers()
 		{
-			float angle = MathUtil.RandFloat(0f, (float)Math.PI * 2.0f);
+			float angle = MathUtil.RandFloat(0f, MathUtil.PI2);
 			// The two movers sit 0.4 radians apart on a circle of radius 540 at a random angle.
-			Vector2 pos1 = MathUtil.AngleToDir(angle - 0.2f) * 540f;
-			Vector2 pos2 = MathUtil.AngleToDir(angle + 0.2f) * 540f;
+			Vector2 pos1 = MathUtil.AngleToDir(angle - 0.2f) * GameLevel.SpawnRadius;
+			Vector2 pos2 = MathUtil.AngleToDir(angle + 0.2f) * GameLevel.SpawnRadius;
 
 			GameObjectWallMover mover1 = this.pool_wall_mover.New(pos1);
 			GameObjectWallMover mover2 = this.pool_wall_mover.New(pos2);
@@ -134,7 +134,7 @@ namespace Argon
 
 		public void SpawnBlocky()
 		{
-			Vector2 pos = MathUtil.RandDir() * 720f;
+			Vector2 pos = MathUtil.RandDir() * GameLevel.SpawnOutsideRadius;
 			Vector2 vel = player.Pos - pos;
 			// If the player is at the spawn point, the velocity aims at the origin instead. The
 			// spawn point is 720 from the origin, so this vector is never zero.

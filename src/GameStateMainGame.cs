@@ -52,7 +52,7 @@ namespace Argon {
 
             m_cam_pos = m_services.player.Pos;
 
-            SpawnWalls( 600f, 600f, 12 );
+            SpawnWalls( GameLevel.Radius, GameLevel.Radius, 12 );
 
             // Not started anywhere in this class; only the collect job is queued.
             m_work_do_collisions = new BackgroundWork( delegate {
