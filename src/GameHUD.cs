@@ -99,12 +99,12 @@ namespace Argon {
       // of switching.
       m_cur_bomb_col = Vector4.Lerp(m_cur_bomb_col, col, 0.1f);
 
-      WriteShadowed(output, new Vector2(780.0f - 10f, 30.0f + 0f), LineFont.Attrs.Right | LineFont.Attrs.Top, 10.0f, 6.0f, new Vector4(1.3f, 1.3f, 0.8f, 1.0f), m_vis_score_str);
-      WriteShadowed(output, new Vector2(780.0f - 10f, 60.0f + 0f), LineFont.Attrs.Right | LineFont.Attrs.Top, 7.0f, 5.0f, new Vector4(1.0f, 0.9164f, 0.612f, 1.0f), m_vis_hiscore_str);
-      WriteShadowed(output, new Vector2(780.0f - 10f, 80.0f + 0f), LineFont.Attrs.Right | LineFont.Attrs.Top, 5.0f, 3.0f, bombable * mult_vis, m_vis_multiplier_str);
+      WriteShadowed(output, new Vector2(780.0f - 10f, 30.0f), LineFont.Attrs.Right | LineFont.Attrs.Top, 10.0f, 6.0f, new Vector4(1.3f, 1.3f, 0.8f, 1.0f), m_vis_score_str);
+      WriteShadowed(output, new Vector2(780.0f - 10f, 60.0f), LineFont.Attrs.Right | LineFont.Attrs.Top, 7.0f, 5.0f, new Vector4(1.0f, 0.9164f, 0.612f, 1.0f), m_vis_hiscore_str);
+      WriteShadowed(output, new Vector2(780.0f - 10f, 80.0f), LineFont.Attrs.Right | LineFont.Attrs.Top, 5.0f, 3.0f, bombable * mult_vis, m_vis_multiplier_str);
 
-      WriteShadowed(output, new Vector2(20.0f + 10f, 30.0f + 0f), LineFont.Attrs.Left | LineFont.Attrs.Top, 10.0f, 6.0f, new Vector4(1.3f, 1.3f, 0.8f, 1.0f), m_vis_lives_str);
-      WriteShadowed(output, new Vector2(20.0f + 10f, 60.0f + 0f), LineFont.Attrs.Left | LineFont.Attrs.Top, 10.0f, 4.0f, m_cur_bomb_col, "ENERGY");
+      WriteShadowed(output, new Vector2(20.0f + 10f, 30.0f), LineFont.Attrs.Left | LineFont.Attrs.Top, 10.0f, 6.0f, new Vector4(1.3f, 1.3f, 0.8f, 1.0f), m_vis_lives_str);
+      WriteShadowed(output, new Vector2(20.0f + 10f, 60.0f), LineFont.Attrs.Left | LineFont.Attrs.Top, 10.0f, 4.0f, m_cur_bomb_col, "ENERGY");
     }
 
 

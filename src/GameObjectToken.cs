@@ -64,8 +64,8 @@ namespace Argon {
                     player_dir.Normalize();
                     // Pull is 1550 at zero distance and falls off linearly, reaching zero at 175
                     // units. At 87.5 units it is 775.
-                    float dx = MathUtil.MapRange( rad, 0f, 175f, 1550f, 0f );
-                    m_vel += player_dir * (dx * delta_t);
+                    float pull = MathUtil.MapRange( rad, 0f, 175f, 1550f, 0f );
+                    m_vel += player_dir * (pull * delta_t);
                 }
             }
 
